@@ -1,6 +1,6 @@
 using System;
 using System.ServiceModel;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace SYRATO.Jps2Access.Executables.Server.Service
 {

@@ -4,7 +4,7 @@ using System.ServiceModel.Activation;
 using Common.Logging;
 using SYRATO.ApplicationFoundation.Common.Logging.Loupe;
 using SYRATO.Jps2Access.Executables.Server.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 using Unity.AutoRegistration;
 
 namespace SYRATO.Jps2Access.Executables.Server.Service
