@@ -21,7 +21,7 @@ namespace Tests
     public sealed class ServiceFixture : IDisposable
     {
         public static readonly string AppFolder =
-            Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "app"));
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(typeof(ServiceFixture).Assembly.CodeBase).LocalPath), "..", "..", "app"));
 
         private readonly Process _host;
         private readonly string _address;
@@ -81,7 +81,8 @@ namespace Tests
 
         public static void Execute(string sql, params object[] values)
         {
-            using (var connection = new NpgsqlConnection(ConnectionString))
+            // Enlist=false: after a WCF call in this process, Npgsql on Mono would open in a transaction that never ends.
+            using (var connection = new NpgsqlConnection(ConnectionString + ";Enlist=false"))
             using (var command = new NpgsqlCommand(sql, connection))
             {
                 for (var i = 0; i < values.Length; i++)
@@ -90,13 +91,17 @@ namespace Tests
                 }
 
                 connection.Open();
-                command.ExecuteNonQuery();
+                using (command.Transaction = connection.BeginTransaction())
+                {
+                    command.ExecuteNonQuery();
+                    command.Transaction.Commit();
+                }
             }
         }
 
         public void Dispose()
         {
-            _host.Kill();
+            if (!_host.HasExited) _host.Kill();
             _host.WaitForExit();
         }
     }
