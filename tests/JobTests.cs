@@ -24,7 +24,7 @@ namespace Tests
         /// Resources 1 and 2 of job group 1 work 08:00 to 10:00 every day; on Monday resource 2 is
         /// absent 08:00 to 08:30 and booked 09:00 to 09:30.
         /// </summary>
-        private static void PutPartnerData()
+        internal static void PutPartnerData()
         {
             ServiceFixture.Execute(
                 "DELETE FROM web_access_sync; DELETE FROM planned_work_time; DELETE FROM differing_working_time; DELETE FROM missing_time; " +
