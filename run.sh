@@ -11,9 +11,10 @@ if ! command -v mono >/dev/null || ! command -v pg_ctlcluster >/dev/null; then
 fi
 
 # The local database of Web.config's ServerConnectionString, with src/Schema.sql loaded.
-cluster=$(pg_lsclusters -h | head -n 1 | awk '{print $1, $2}')
-pg_ctlcluster $cluster start 2>/dev/null || true
-until runuser -u postgres -- psql -qtAc 'SELECT 1' >/dev/null 2>&1; do sleep 1; done
+[ -n "$(pg_lsclusters -h)" ] || pg_createcluster "$(ls /usr/lib/postgresql | sort -n | tail -n 1)" main >/dev/null
+read -r version name _ < <(pg_lsclusters -h | head -n 1)
+pg_ctlcluster "$version" "$name" start 2>/dev/null || true
+for _ in $(seq 60); do runuser -u postgres -- psql -qtAc 'SELECT 1' >/dev/null 2>&1 && break; sleep 1; done
 runuser -u postgres -- psql -qtAc "SELECT 1 FROM pg_roles WHERE rolname = 'jps2access'" | grep -q 1 ||
     runuser -u postgres -- psql -qc "CREATE ROLE jps2access LOGIN PASSWORD 'jps2access'"
 runuser -u postgres -- psql -qtAc "SELECT 1 FROM pg_database WHERE datname = 'jps2access'" | grep -q 1 ||
@@ -24,5 +25,5 @@ dotnet build tests/Tests.csproj -nologo -v q -clp:NoSummary
 
 case "${1:-test}" in
     start) cd app && exec mono Host.exe "${@:2}" ;;
-    test) mono "$(find ~/.nuget/packages/xunit.runner.console/2.9.3 -name xunit.console.exe -path '*net48*' | head -n 1)" tests/bin/Tests.dll ;;
+    test) mono "$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3" -name xunit.console.exe -path '*net48*' | head -n 1)" tests/bin/Tests.dll ;;
 esac
