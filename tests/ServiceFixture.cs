@@ -7,8 +7,9 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel.Security;
 using System.Threading;
 using System.ServiceModel;
-using System.Xml.Linq;
 using Npgsql;
+using SYRATO.ApplicationFoundation.Components.ConfigFileIo_;
+using SYRATO.ApplicationFoundation.Contracts.DataContracts;
 using SYRATO.Jps2Access.Contracts.OperationContracts;
 using Xunit;
 
@@ -58,8 +59,11 @@ namespace Tests
         {
             get
             {
-                return XDocument.Load(Path.Combine(AppFolder, "Web.config")).Root.Element("appSettings").Element("add")
-                    .Attribute("value").Value;
+                return new ConfigFileIo().GetWebAppSetting(new AppConfigInfo
+                {
+                    AssemblyPath = Path.Combine(AppFolder, "bin", "SYRATO.Jps2Access.Executables.Server.dll"),
+                    Key = "ServerConnectionString"
+                });
             }
         }
 
