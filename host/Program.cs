@@ -34,6 +34,8 @@ namespace SYRATO.Jps2Access.Executables.Host
             host.Description.Behaviors.Remove<ServiceCredentials>();
             host.Description.Behaviors.Add(credentials);
             host.Description.Behaviors.Add(new SecurityContextBehavior());
+            // Mono's WCF sends the reason of an operation's fault to the client only with this set.
+            host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
 
             host.Open();
             Console.WriteLine("Der Dienst hört auf " + address);

@@ -91,8 +91,8 @@ namespace Tests
             var changed = partner.GetJobgroupTimes(Monday, Monday.AddDays(1), false).Single();
             Assert.Equal((1, Monday.AddDays(1)), (changed.JobgroupId, changed.Workdate));
 
-            // Mono's WCF hands an operation's fault on without its reason.
-            Assert.Throws<FaultException>(() => partner.GetJobgroupTimes(Monday.AddDays(1), Monday, true));
+            var reversed = Assert.ThrowsAny<FaultException>(() => partner.GetJobgroupTimes(Monday.AddDays(1), Monday, true));
+            Assert.Equal("Beim Abrufen der freien Zeitblöcke ist ein Fehler aufgetreten.", reversed.Message);
         }
     }
 }
