@@ -222,7 +222,7 @@ namespace SYRATO.Jps2Access.Executables.Server
                                                                            .Where(x => 
                                                                                x.CompanyId == activeRessource.CompanyId &&
                                                                                x.RessourceId == activeRessource.RessourceId &&
-                                                                               x.From.Date == day).Select(x => (WorkingTime)x),
+                                                                               x.From.Date == day.Date).Select(x => (WorkingTime)x),
                                                                        WorkDate = day
                                                                    }));
 
@@ -375,7 +375,7 @@ namespace SYRATO.Jps2Access.Executables.Server
             return webAccessSync
                 .Where(x => x.CompanyId == companyId)
                 .Where(x => x.LinkId == jobgroupId)
-                .Where(x => x.WorkDate == workDate)
+                .Where(x => x.WorkDate == workDate.Date)
                 .SingleOrDefault();
         }
 

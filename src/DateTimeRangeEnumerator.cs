@@ -5,7 +5,7 @@ namespace SYRATO.Jps2Access.Executables.Server
 {
     /// <summary>
     /// Yields each calendar day from begin to end inclusive, stepping one day at a time; the time
-    /// of day of begin is kept on every yielded value. If begin is after end, nothing is yielded.
+    /// of day of begin is kept on every yielded value. If begin falls on a later day than end, nothing is yielded.
     /// </summary>
     public class DateTimeRangeEnumerator : IEnumerable
     {
@@ -21,7 +21,7 @@ namespace SYRATO.Jps2Access.Executables.Server
         public IEnumerator GetEnumerator()
         {
             // iterate over the DateTime range (inclusive)
-            for (DateTime date = _begin; date <= _end; date = date.AddDays(1))
+            for (DateTime date = _begin; date.Date <= _end.Date; date = date.AddDays(1))
             {
                 yield return date;
             }

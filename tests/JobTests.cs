@@ -91,6 +91,11 @@ namespace Tests
             var changed = partner.GetJobgroupTimes(Monday, Monday.AddDays(1), false).Single();
             Assert.Equal((1, Monday.AddDays(1)), (changed.JobgroupId, changed.Workdate));
 
+            var fromTheMorning = partner.GetJobgroupTimes(Monday.AddHours(8), Monday.AddDays(1), true);
+            Assert.Equal(new[] { Monday.AddHours(8), Monday.AddDays(1).AddHours(8) }, fromTheMorning.Select(t => t.Workdate).OrderBy(day => day));
+            Assert.Equal(1, fromTheMorning.Single(t => t.Workdate == Monday.AddHours(8)).TimeBlocks.Single(b => b.TimeFrom == Monday.AddHours(9)).PlannedRessources);
+            Assert.Empty(partner.GetJobgroupTimes(Monday.AddHours(8), Monday.AddDays(1), false));
+
             var reversed = Assert.ThrowsAny<FaultException>(() => partner.GetJobgroupTimes(Monday.AddDays(1), Monday, true));
             Assert.Equal("Beim Abrufen der freien Zeitblöcke ist ein Fehler aufgetreten.", reversed.Message);
         }
