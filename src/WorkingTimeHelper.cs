@@ -63,9 +63,8 @@ namespace SYRATO.Jps2Access.Executables.Server
             // the day still appears in the result instead of vanishing.
             foreach (var item in workingSetToProcess.Where(item => !(item.WorkingTimesThatDay.Any())))
             {
-                var workingTimes123 = item.WorkingTimesThatDay;
                 // The placeholder has To of zero, so GetTimeBlocks produces no blocks from it.
-                workingTimes123.Add(new WorkingTime() { From = new DateTime(item.Day.Date.Year, item.Day.Date.Month, item.Day.Date.Day, 0, 0, 0), To = new TimeSpan(0) });
+                item.WorkingTimesThatDay.Add(new WorkingTime() { From = new DateTime(item.Day.Date.Year, item.Day.Date.Month, item.Day.Date.Day, 0, 0, 0), To = TimeSpan.Zero });
             }
 
             result.AddRange(workingSetToProcess.SelectMany(a => a.WorkingTimesThatDay));
