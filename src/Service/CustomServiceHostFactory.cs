@@ -61,8 +61,7 @@ namespace SYRATO.Jps2Access.Executables.Server.Service
 				// show which types failed to load.
 				foreach (var exception in ex.LoaderExceptions)
 				{
-					var exception1 = exception;
-					logger.Fatal(m => m("Fehler: {0}", exception1.ToString()));
+					logger.Fatal(m => m("Fehler: {0}", exception.ToString()));
 				}
 
 				// Rethrown so the factory fails rather than building hosts from a partly filled
