@@ -222,7 +222,7 @@ namespace SYRATO.Jps2Access.Executables.Server
                                                                            .Where(x => 
                                                                                x.CompanyId == activeRessource.CompanyId &&
                                                                                x.RessourceId == activeRessource.RessourceId &&
-                                                                               x.From.Date == day.Date).Select(x => (WorkingTime)x),
+                                                                               x.From.Date == day.Date),
                                                                        WorkDate = day
                                                                    }));
 
@@ -520,8 +520,6 @@ namespace SYRATO.Jps2Access.Executables.Server
 
         private static List<TimeBlockBase> CreateListClone(List<TimeBlockBase> timeBlocks)
         {
-            var cloneArr = new TimeBlockBase[timeBlocks.Count()];
-            timeBlocks.CopyTo(cloneArr);
             return timeBlocks.ToList();
         }
 
